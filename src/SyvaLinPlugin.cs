@@ -177,7 +177,7 @@ namespace ObteZo.UniversalRebench
             PrefabManager.OnVanillaPrefabsAvailable -= RegisterBench;
             StopAutoRepair();
             ResetSession();
-            if (harmony != null) harmony.UnpatchSelf();
+            if (harmony != null) harmony.UnpatchAll(harmony.Id);
             if (instance == this) instance = null;
         }
 
