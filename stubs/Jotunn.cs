@@ -16,6 +16,7 @@ namespace Jotunn
 
 namespace Jotunn.Utils
 {
+    // The plugin names this namespace and uses nothing from it.
     internal static class Namespace { }
 }
 

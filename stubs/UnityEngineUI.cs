@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay }
 
     /// <summary>
     /// The rect follows the parent's rect through anchors, pivot, sizeDelta and anchoredPosition.
@@ -146,7 +146,7 @@ namespace UnityEngine.UI
         public Selectable selectOnUp;
         public Selectable selectOnDown;
 
-        public enum Mode { None, Horizontal, Vertical, Automatic, Explicit }
+        public enum Mode { None, Explicit }
     }
 
     public class Selectable : MonoBehaviour
@@ -176,7 +176,7 @@ namespace UnityEngine.UI
         public float scrollSensitivity;
         private float normalized = 1f;
 
-        public enum MovementType { Unrestricted, Elastic, Clamped }
+        public enum MovementType { Clamped }
 
         public float verticalNormalizedPosition
         {
@@ -200,8 +200,8 @@ namespace UnityEngine.UI
 namespace TMPro
 {
     public enum TextAlignmentOptions { MidlineLeft, MidlineRight }
-    public enum TextOverflowModes { Overflow, Ellipsis }
-    public enum FontStyles { Normal, Bold }
+    public enum TextOverflowModes { Ellipsis }
+    public enum FontStyles { Normal }
 
     public class TMP_FontAsset : Object { }
 
