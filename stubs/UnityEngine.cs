@@ -183,7 +183,6 @@ namespace UnityEngine
         public new string name { get { return owner.name; } }
 
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
 
         public T GetComponentInParent<T>()
         {
