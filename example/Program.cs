@@ -45,7 +45,7 @@ public static class Program
             string.Join(", ", piece.m_resources.Select(r => r.m_resItem + " x" + r.m_amount)) + ".");
         bench = UnityEngine.Object.Instantiate(rebench, Vector3.zero, Quaternion.identity).GetComponent<CraftingStation>();
         Console.WriteLine("Placed " + bench.gameObject.name + " (" + bench.m_name + ").");
-        if (!tokens.Any(t => t.StartsWith("prefab:"))) foreach (string station in DefaultStations) Place(station.Split(':'));
+        if (!tokens.Any(IsStation)) foreach (string station in DefaultStations) Place(station.Split(':'));
         Player.m_localPlayer.transform.localPosition = new Vector3(-1f, 0f, 0f);
 
         foreach (string token in tokens)
@@ -61,7 +61,7 @@ public static class Program
                 case "click": Click(parts.Length == 1 ? "header" : parts[1]); break;
                 case "pad": ZInput.Press(parts[1]); break;
                 case "worn": AddWorn(parts[1]); break;
-                default: Place(parts); break;
+                default: if (IsStation(token)) Place(parts); else Console.WriteLine("  (no station prefab named " + parts[0] + ")"); break;
             }
             Frames.Step();
             Console.WriteLine("> " + token + seen + " | " + Describe());
@@ -73,6 +73,12 @@ public static class Program
         GameObject manager = new GameObject("BepInEx_Manager");
         foreach (Type type in assembly.GetTypes())
             if (type.GetCustomAttribute<BepInPlugin>() != null) manager.AddComponent(type);
+    }
+
+    /// <summary>A token whose first part names a game prefab is a station token.</summary>
+    private static bool IsStation(string token)
+    {
+        return ZNetScene.instance.GetPrefab(token.Split(':')[0]) != null;
     }
 
     /// <summary>prefab:metres[:level] places a station that far from the bench.</summary>
@@ -98,8 +104,10 @@ public static class Program
 
     private static void Click(string target)
     {
+        Transform rows = Popup("StationScrollFrame/Viewport/AllStations");
+        int.TryParse(target, out int row);
         Transform clicked = target == "header" ? InventoryGui.instance.m_craftingStationName.transform.Find("SolvoRiaStationNameDropdown")
-            : target == "out" ? Popup("DismissStationDropdown") : Popup("StationScrollFrame/Viewport/AllStations")?.GetChild(int.Parse(target) - 1);
+            : target == "out" ? Popup("DismissStationDropdown") : rows != null && row >= 1 && row <= rows.childCount ? rows.GetChild(row - 1) : null;
         if (clicked != null && clicked.gameObject.activeInHierarchy) clicked.GetComponent<Button>().onClick.Invoke();
         else Console.WriteLine("  (nothing to click there)");
     }
