@@ -38,17 +38,13 @@ public class CraftingStation : MonoBehaviour
     public float m_rangeBuild = 10f;
     public bool m_canRepair = true;
     public float m_useDistance = 2f;
-    // The level its extensions give, and whether its roof and fire needs are met.
+    // The level its extensions give.
     public int m_level = 1;
-    public bool m_usable = true;
 
     public int GetLevel(bool checkExtensions = true) { return m_level; }
 
-    public bool CheckUsable(Player player, bool showMessage)
-    {
-        if (!m_usable && showMessage) player.Message(MessageHud.MessageType.Center, "$msg_missingrequirement");
-        return m_usable;
-    }
+    // Roof and fire needs are not part of this world: every station meets them.
+    public bool CheckUsable(Player player, bool showMessage) { return true; }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool InUseDistance(Humanoid human)
@@ -164,7 +160,7 @@ public class Localization
     private readonly Dictionary<string, string> m_translations = new Dictionary<string, string>
     {
         { "KEY_Use", "E" }, { "piece_use", "Use" }, { "msg_repaired", "Repaired" },
-        { "msg_missingrequirement", "Missing requirement" }, { "piece_workbench", "Workbench" },
+        { "piece_workbench", "Workbench" },
         { "piece_forge", "Forge" }, { "piece_blackforge", "Black forge" }, { "piece_magetable", "Galdr table" },
         { "piece_artisanstation", "Artisan table" }, { "piece_stonecutter", "Stonecutter" }, { "piece_cauldron", "Cauldron" },
         { "item_axe_flint", "Flint axe" }, { "item_club", "Club" }, { "item_mace_bronze", "Bronze mace" }, { "item_chest_carapace", "Carapace breastplate" }

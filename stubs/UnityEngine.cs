@@ -195,7 +195,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Rotation is kept, not applied: points move by position and scale alone.</summary>
+    /// <summary>Rotation is not applied: points move by position and scale alone.</summary>
     public class Transform : Component
     {
         internal Transform parentTransform;
@@ -384,12 +384,11 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>Rotation is not applied in this world, so every rotation is the same value.</summary>
     public struct Quaternion
     {
-        public Vector3 eulerAngles;
-
         public static Quaternion identity { get { return new Quaternion(); } }
-        public static Quaternion Euler(float x, float y, float z) { return new Quaternion { eulerAngles = new Vector3(x, y, z) }; }
+        public static Quaternion Euler(float x, float y, float z) { return identity; }
     }
 
     public struct Rect
