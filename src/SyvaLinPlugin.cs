@@ -429,7 +429,7 @@ namespace ObteZo.UniversalRebench
         /// <summary>
         /// Prefix on the optional Craft Filter mod's gamepad handler. For one frame after a
         /// dropdown selection with A, it swallows that mod's input so the same press is not acted
-        /// on again. While our selector has focus, input goes to the dropdown. Pressing left while
+        /// on again. While our selector has focus, input goes to the dropdown alone. Pressing left while
         /// the filter's header area is focused, with its popup closed, hands focus to our selector.
         /// </summary>
         private static bool CraftFilterInputPrefix(ref bool __result)
@@ -437,7 +437,7 @@ namespace ObteZo.UniversalRebench
             if (Time.frameCount <= suppressFilterThroughFrame) { __result = false; return false; }
             if (trackedGui == null || !IsOurCraftingScreen(trackedGui) || !IsCraftTab(trackedGui) || !PadActive()) return true;
 
-            if (gamepadSelectorFocus) { HandleSelectorInput(trackedGui); __result = false; return false; }
+            if (gamepadSelectorFocus) { HandleSelectorInput(trackedGui); __result = true; return false; }
             if (CraftFilterOnHeader() && PadLeft()) { EnterSelectorFocus(); __result = false; return false; }
             return true;
         }
@@ -570,8 +570,8 @@ namespace ObteZo.UniversalRebench
         }
 
         /// <summary>
-        /// Runs first in InventoryGui.Update. B first closes the list, then releases selector
-        /// focus. The button status is then reset so the native Update does not also treat B as
+        /// Runs first in InventoryGui.Update. B first closes the list, then returns selector
+        /// focus to crafting, as right does. The button status is then reset so the native Update does not also treat B as
         /// closing the inventory.
         /// </summary>
         private static void GamepadCancelPrefix(InventoryGui __instance)
@@ -582,7 +582,7 @@ namespace ObteZo.UniversalRebench
             if (optionsOpen)
                 CloseOptions();
             else
-                gamepadSelectorFocus = false;
+                ReturnSelectorFocusToCrafting(__instance);
 
             try
             {

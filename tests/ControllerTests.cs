@@ -80,7 +80,7 @@ public class ControllerTests
         string folder = Directory.CreateTempSubdirectory().FullName;
         ProcessStartInfo start = new ProcessStartInfo("dotnet") { WorkingDirectory = folder, RedirectStandardOutput = true };
         foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Example.dll"), "--craft-filter", "use", "pad:JoyDPadUp",
-            "pad:JoyDPadLeft", "pad:JoyButtonA", "pad:JoyDPadDown", "pad:JoyButtonA", "pad:JoyButtonA", "pad:JoyDPadRight" })
+            "pad:JoyDPadLeft", "pad:JoyButtonA", "pad:JoyDPadDown", "pad:JoyButtonA", "pad:JoyButtonA", "pad:JoyDPadRight", "pad:JoyDPadLeft", "pad:JoyButtonB" })
             start.ArgumentList.Add(arg);
         string[] lines;
         using (Process example = Process.Start(start))
@@ -95,11 +95,14 @@ public class ControllerTests
         Assert.Equal("[Info   :Craft Filter] Filter focus: none", lines[up + 1]);
         Assert.Contains("selector focused", lines[up + 3]);
         Assert.Contains("list: >1 FORGE - LVL 2; 2 WORKBENCH - LVL 1;", lines[up + 4]);
+        Assert.Contains("recipe 1 |", lines[up + 5]);
         Assert.StartsWith("> pad:JoyButtonA | station: Workbench", lines[up + 7]);
         Assert.DoesNotContain("list:", lines[up + 7]);
         Assert.StartsWith("> pad:JoyButtonA", lines[up + 8]);
         Assert.DoesNotContain("list:", lines[up + 8]);
         Assert.Equal("[Info   :Craft Filter] Filter focus: header", lines[up + 9]);
         Assert.DoesNotContain("selector focused", lines[up + 10]);
+        Assert.Equal("[Info   :Craft Filter] Filter focus: header", lines[up + 14]);
+        Assert.DoesNotContain("selector focused", lines[up + 15]);
     }
 }
