@@ -452,7 +452,7 @@ namespace ObteZo.UniversalRebench
                 if (craftFilterFocus != null) craftFilterFocus.SetValue(null, -1);
                 if (craftFilterPaint != null) craftFilterPaint.Invoke(null, null);
             }
-            catch (Exception ignored) { if (instance != null) instance.Logger.LogWarning("Filter focus handoff: " + ignored.Message); }
+            catch (Exception e) { if (instance != null) instance.Logger.LogWarning("Filter focus handoff: " + e.Message); }
             if (instance != null) instance.Logger.LogInfo("Rebench controller focus entered.");
         }
 
@@ -466,7 +466,7 @@ namespace ObteZo.UniversalRebench
                 craftFilterFocus.SetValue(null, 0);
                 if (craftFilterPaint != null) craftFilterPaint.Invoke(null, null);
             }
-            catch (Exception ignored) { if (instance != null) instance.Logger.LogWarning("Return to Type filter: " + ignored.Message); }
+            catch (Exception e) { if (instance != null) instance.Logger.LogWarning("Return to Type filter: " + e.Message); }
         }
 
         private static void HandleSelectorInput(InventoryGui gui)
@@ -793,15 +793,15 @@ namespace ObteZo.UniversalRebench
             // offsets plus a 0.024 lift are added.
             Vector3 pos = prefab.transform.InverseTransformPoint(tableRoot.TransformPoint(local));
             pos += new Vector3(remoteOffsetX.Value, remoteOffsetY.Value + 0.024f, remoteOffsetZ.Value);
-            Renderer rr = tableRoot.GetComponent<Renderer>();
+            Renderer tableRenderer = tableRoot.GetComponent<Renderer>();
             Material style = null;
-            if (rr != null)
+            if (tableRenderer != null)
             {
-                Material[] ms = rr.sharedMaterials;
+                Material[] materials = tableRenderer.sharedMaterials;
                 // A material whose name contains "ArtisanTable" is preferred as the shader
                 // template, with the renderer's first material as a fallback.
-                for (int i = 0; i < ms.Length; i++) if (ms[i] != null && ms[i].name.Contains("ArtisanTable")) { style = ms[i]; break; }
-                if (style == null) style = rr.sharedMaterial;
+                for (int i = 0; i < materials.Length; i++) if (materials[i] != null && materials[i].name.Contains("ArtisanTable")) { style = materials[i]; break; }
+                if (style == null) style = tableRenderer.sharedMaterial;
             }
             if (style == null) { Logger.LogWarning("Decorative remote: no suitable Valheim material found; skipped."); return; }
             RemoteMeshBuilder builder = new RemoteMeshBuilder();
@@ -1367,8 +1367,8 @@ namespace ObteZo.UniversalRebench
             if (buttonLabel == null || activeSource == null) return;
             StationChoice choice = stationChoices.Find(c => c.Station == activeSource);
             string station = choice != null ? choice.DisplayName : HumanizeStationPrefab(activeSource.gameObject.name.Replace("(Clone)", "").Trim());
-            int safe = CurrentLevel(activeSource, choice != null ? choice.Level : 1);
-            string next = station.Trim().ToUpperInvariant() + " - LVL " + safe;
+            int level = CurrentLevel(activeSource, choice != null ? choice.Level : 1);
+            string next = station.Trim().ToUpperInvariant() + " - LVL " + level;
             if (buttonLabel.text != next) buttonLabel.text = next;
         }
 
