@@ -484,8 +484,7 @@ namespace ObteZo.UniversalRebench
                     // Suppresses the Craft Filter handler for this frame and the next, so the A
                     // press that picked a station is not seen again.
                     suppressFilterThroughFrame = Time.frameCount + 1;
-                    StationChoice selected = stationChoices[optionIndex];
-                    instance.RouteTo(selected);
+                    instance.RouteTo(stationChoices[optionIndex]);
                 }
                 return;
             }
@@ -821,9 +820,8 @@ namespace ObteZo.UniversalRebench
             remote.transform.localPosition = pos;
             remote.transform.localRotation = Quaternion.Euler(0f, -20f, 0f);
             remote.transform.localScale = Vector3.one * Mathf.Clamp(remoteScale.Value, 0.5f, 1.5f);
-            MeshFilter filter = remote.AddComponent<MeshFilter>(); filter.sharedMesh = builder.Build();
-            MeshRenderer mesh = remote.AddComponent<MeshRenderer>();
-            mesh.sharedMaterials = new Material[] {
+            remote.AddComponent<MeshFilter>().sharedMesh = builder.Build();
+            remote.AddComponent<MeshRenderer>().sharedMaterials = new Material[] {
                 MakeRemoteMaterial(style, new Color(0.07f, 0.075f, 0.085f), "Shell"),
                 MakeRemoteMaterial(style, new Color(0.14f, 0.15f, 0.16f), "Face"),
                 MakeRemoteMaterial(style, new Color(0.48f, 0.50f, 0.53f), "Buttons"),
@@ -1445,7 +1443,7 @@ namespace ObteZo.UniversalRebench
             return label;
         }
 
-        private static GameObject MakeButton(string name, Transform parent, System.Action onClick, Color color)
+        private static GameObject MakeButton(string name, Transform parent, Action onClick, Color color)
         {
             GameObject go = new GameObject(name, typeof(RectTransform), typeof(Image), typeof(Button));
             go.transform.SetParent(parent, false);
@@ -1550,8 +1548,7 @@ namespace ObteZo.UniversalRebench
             RectTransform dismissRect = (RectTransform)dismiss.transform;
             dismissRect.anchorMin = Vector2.zero; dismissRect.anchorMax = Vector2.one;
             dismissRect.offsetMax = dismissRect.offsetMin = Vector2.zero;
-            Button dismissButton = dismiss.GetComponent<Button>();
-            dismissButton.navigation = new Navigation { mode = Navigation.Mode.None };
+            dismiss.GetComponent<Button>().navigation = new Navigation { mode = Navigation.Mode.None };
 
             RectTransform parent = (RectTransform)headerOverlay.transform;
             float width = ((RectTransform)stationButton.transform).rect.width;
@@ -1640,19 +1637,17 @@ namespace ObteZo.UniversalRebench
                 TextMeshProUGUI label = AddLabel(option.transform, dropdownFontSource, choice.DisplayName.ToUpperInvariant() + " - LVL " + CurrentLevel(choice.Station, choice.Level), 16f);
                 label.fontStyle = FontStyles.Normal;
                 label.fontSizeMin = 13f;
-                Button button = option.GetComponent<Button>();
-                optionButtons.Add(button);
+                optionButtons.Add(option.GetComponent<Button>());
             }
 
             for (int i = 0; i < optionButtons.Count; i++)
             {
-                Navigation navigation = new Navigation
+                optionButtons[i].navigation = new Navigation
                 {
                     mode = Navigation.Mode.Explicit,
                     selectOnUp = optionButtons[(i + optionButtons.Count - 1) % optionButtons.Count],
                     selectOnDown = optionButtons[(i + 1) % optionButtons.Count]
                 };
-                optionButtons[i].navigation = navigation;
             }
             frame.transform.SetAsLastSibling();
             Canvas.ForceUpdateCanvases();
