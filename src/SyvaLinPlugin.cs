@@ -878,7 +878,6 @@ namespace ObteZo.UniversalRebench
                     }
                     else
                     {
-                        // Global texture gate: do not depend on the lowercase model/mesh tokens.
                         string tearProperty;
                         // The tear texture is found by texture name across all texture properties,
                         // not by renderer name. Base colour is reset to white only when the tinted
